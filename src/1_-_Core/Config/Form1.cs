@@ -197,7 +197,7 @@ namespace Config
 		public void Delete(string path)
 		{
 			foreach (var a in sdirs)
-				a.Value.Delete(path + a.Key + "\\");
+				a.Value.Delete(path + a.Key + Path.DirectorySeparatorChar);
 			sdirs.Clear();
 			foreach (var f in Files)
 				File.Delete(path + f);
@@ -239,7 +239,7 @@ namespace Config
 
   public class MForm : Form
   {
-    internal static string ProgFilesName = Environment.GetEnvironmentVariable("ProgramFiles") + @"\" + RegName;
+    internal static string ProgFilesName = Environment.GetEnvironmentVariable("ProgramFiles") + Path.DirectorySeparatorChar + RegName;
     internal static bool files_loaded;
 
     internal const string RegName = "ScriptAutoClicker";
@@ -278,7 +278,7 @@ namespace Config
         Directory.CreateDirectory(dir);
         var fname = br.ReadString();
         LibDir.root.Add(dir, fname);
-        BinaryWriter bw = new BinaryWriter(File.Create(dir + @"\" + fname));
+        BinaryWriter bw = new BinaryWriter(File.Create(dir + Path.DirectorySeparatorChar + fname));
         long bcount = br.ReadInt64();
         while (bcount > 0)
         {
@@ -297,7 +297,7 @@ namespace Config
       bool is_Assoc = true;
       
       LocaleData.LocaleData.LoadLocale("#Config");
-      SettingsData.SettingsData.LoadSettings(Environment.GetEnvironmentVariable("ProgramFiles") + @"\" + RegName + @"\Settings.ini");
+      SettingsData.SettingsData.LoadSettings(Path.Combine(ProgFilesName, "Settings.ini"));
       (Parameter.All["CurrLang"] as LParameter).L.SelectedItem = LocaleData.LocaleData.CurrLocale;
       
       FileFromStream("Icon.ico", GetResourceStream("Icon.ico"));
@@ -450,7 +450,7 @@ namespace Config
         RegistryKey shk = Program.OpenOrCreate(con, "shell");
         
         shk.SetValue("", "exec");
-        File.Copy("SAC.exe", ProgFilesName + @"\Executor.exe", true);
+        File.Copy("SAC.exe", Path.Combine(ProgFilesName, "Executor.exe"), true);
         
         RegistryKey exerk = Program.OpenOrCreate(shk, "exec");
         
@@ -462,7 +462,7 @@ namespace Config
         
         if ((Parameter.All["AddIcon"] as CBParameter).GetCBChecked())
         {
-          File.Copy("Icon.ico", ProgFilesName + @"\Icon.ico", true);
+          File.Copy("Icon.ico", Path.Combine(ProgFilesName, "Icon.ico"), true);
           
           if (!Program.ExistsSubKey(con, "DefaultIcon"))
             is_Assoc = true;
@@ -472,7 +472,7 @@ namespace Config
         }
         else 
         {
-          File.Delete(ProgFilesName + @"\Icon.ico");
+          File.Delete(Path.Combine(ProgFilesName, "Icon.ico"));
           
           if (Program.ExistsSubKey(con, "DefaultIcon"))
           {
@@ -501,7 +501,7 @@ namespace Config
 
         if ((Parameter.All["AddEdit"] as CBParameter).GetCBChecked())
         {
-          File.Copy("Editor.exe", ProgFilesName + @"\Editor.exe", true);
+          File.Copy("Editor.exe", Path.Combine(ProgFilesName, "Editor.exe"), true);
           
           // edit
           if (!Program.ExistsSubKey(shk, "edit"))
@@ -524,7 +524,7 @@ namespace Config
         con.Close();
         
         // save settings
-        StreamWriter sw = new StreamWriter(File.Create(String.Format("{0}\\Settings.ini", ProgFilesName)));
+        StreamWriter sw = new StreamWriter(File.Create(Path.Combine(ProgFilesName, "Settings.ini")));
         sw.WriteLine(String.Format("CurrLang={0}", LocaleData.LocaleData.CurrLocale));
         sw.Close();
       }
@@ -547,10 +547,10 @@ namespace Config
           }
         }
         
-        if (File.Exists(String.Format("{0}\\Settings.ini", ProgFilesName)) && 
+        if (File.Exists(Path.Combine(ProgFilesName, "Settings.ini")) && 
           MessageBox.Show(LocaleData.LocaleData.Translate("Text|SettingsDel"), LocaleData.LocaleData.Translate("Cap|SettingsDel"),
             MessageBoxButtons.YesNo) != DialogResult.Yes)
-          DeleteFolder(ProgFilesName, String.Format("{0}\\Settings.ini", ProgFilesName));
+          DeleteFolder(ProgFilesName, Path.Combine(ProgFilesName, "Settings.ini"));
         else
         {
           DeleteFolder(ProgFilesName);
@@ -559,7 +559,7 @@ namespace Config
         if (files_loaded)
         {
           files_loaded = false;
-          LibDir.root.Delete(Directory.GetCurrentDirectory() + @"\");
+          LibDir.root.Delete(Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar);
           if (Directory.Exists("Lib") && MessageBox.Show(LocaleData.LocaleData.Translate("Text|LibDel"),
           LocaleData.LocaleData.Translate("Cap|LibDel"), MessageBoxButtons.YesNo) == DialogResult.Yes)
             DeleteFolder("Lib");
