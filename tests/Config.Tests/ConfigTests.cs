@@ -13,18 +13,19 @@ using Xunit;
 // the registry (MONO_REGISTRY_PATH) in a temporary folder. Needs an X display.
 public class ConfigTests : IDisposable
 {
-	static readonly string Root = Path.Combine(Path.GetTempPath(), "config-tests-" + Guid.NewGuid());
+	static readonly string Root = Path.Combine(Path.GetTempPath(), "config-tests");
 	static readonly string Work = Path.Combine(Root, "work"), Install = Path.Combine(Root, "pf", "ScriptAutoClicker");
 	static readonly string[] Subs = { "AddIcon", "AddConfLaunch", "AddCreateNew", "AddEdit" };
 	MForm form;
 
 	static ConfigTests()
 	{
+		if (Directory.Exists(Root))
+			Directory.Delete(Root, true); // the last run's
 		Environment.SetEnvironmentVariable("ProgramFiles", Path.Combine(Root, "pf"));
 		Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
 		Directory.CreateDirectory(Work);
 		Directory.SetCurrentDirectory(Work);
-		AppDomain.CurrentDomain.DomainUnload += (s, e) => Directory.Delete(Root, true);
 	}
 
 	public ConfigTests()
@@ -94,7 +95,10 @@ public class ConfigTests : IDisposable
 				Process.Start("timeout", $"60 xdotool search --sync --onlyvisible --name \"{window}\" windowfocus --sync").WaitForExit();
 				Process.Start("xdotool", "key " + key).WaitForExit();
 			}
-			Assert.True(config.WaitForExit(60000));
+			bool exited = config.WaitForExit(60000);
+			if (!exited)
+				config.Kill();
+			Assert.True(exited);
 			Assert.Equal(0, config.ExitCode);
 		}
 		return dir;
@@ -220,7 +224,7 @@ public class ConfigTests : IDisposable
 	[Fact]
 	public void OkSavesAndExits()
 	{
-		var dir = RunConfig(("^OK$", "Return"), ("^" + Cap("NeedRestart") + "$", "Return"));
+		var dir = RunConfig(("^OK$", "Return"), ("^Restart needed$", "Return"));
 		Assert.Equal("ScriptAutoClicker", Key(".sac").GetValue(""));
 		Assert.False(File.Exists(Path.Combine(dir, "Icon.ico")) || File.Exists(Path.Combine(dir, "Editor.exe")));
 		Assert.True(File.Exists(Path.Combine(dir, "SAC.exe")));
