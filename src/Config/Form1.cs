@@ -18,12 +18,6 @@ namespace Config
 	{
 		internal CheckBox ToggleBox;
 
-		protected internal CheckBox Toggle
-		{
-			get => ToggleBox;
-			set => ToggleBox = value;
-		}
-
 		public void InitializeDefaults()
 		{
 		}
@@ -32,29 +26,6 @@ namespace Config
 		{
 			InitializeDefaults();
 		}
-    
-    protected internal void OnToggleKeyDown(object s, KeyEventArgs e)
-    {
-      if (e.KeyCode == Keys.Escape) Halt();
-    }
-    
-    protected internal void OnToggleClick(object s, EventArgs e)
-    {
-      if (ToggleBox.CheckState == CheckState.Checked) 
-        ToggleBox.CheckState = CheckState.Unchecked; else 
-        SetChecked();
-      if (Parent != null) Parent.SubParStateChanged();
-      ValidatePosAll();
-    }
-    
-    protected internal void UpdateCheckState()
-    {
-      if (SubPar.Count != 0)
-      if (SubPar.All(a => !(a is CBParameter) || (a as CBParameter).ToggleBox.CheckState == CheckState.Checked)) 
-        ToggleBox.CheckState = CheckState.Checked; else 
-      if (SubPar.Any(a => !(a is CBParameter) || (a as CBParameter).ToggleBox.CheckState == CheckState.Checked)) 
-        ToggleBox.CheckState = CheckState.Indeterminate;
-    }
     
 		internal CBParameter(string Name, CheckState State = CheckState.Unchecked) : base(Name)
 		{
@@ -622,22 +593,6 @@ namespace Config
       {
 	      (Parameter.All["Ok"] as ButtonParameter).B.Focus();
       };
-    }
-
-    internal void OnFormKeyDown(object s, KeyEventArgs e)
-    {
-      if (e.KeyCode == Keys.Escape) Halt();
-    }
-
-    internal void OnLanguageChanged(LParameter a)
-    {
-      LocaleData.LocaleData.CurrLocale = a.L.SelectedItem as string;
-      Parameter.ValidateNameAll();
-    }
-
-    internal void OnFormShown(object s, EventArgs e)
-    {
-      (Parameter.All["Ok"] as ButtonParameter).B.Focus();
     }
   }
 }
