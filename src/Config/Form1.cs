@@ -18,18 +18,12 @@ namespace Config
 	{
 		internal CheckBox ToggleBox;
 
-		public void InitializeDefaults()
-		{
-		}
-    
 		protected internal CBParameter() : base()
 		{
-			InitializeDefaults();
 		}
     
 		internal CBParameter(string Name, CheckState State = CheckState.Unchecked) : base(Name)
 		{
-			InitializeDefaults();
 			ToggleBox = new CheckBox();
 			Program.f.Controls.Add(ToggleBox);
 			ToggleBox.AutoCheck = false;
@@ -182,19 +176,13 @@ namespace Config
 	{
 		public string[] Exceptions;
     
-    public void InitializeState()
-    {
-    }
-
 		public FolderCleaner(string[] _excpt) : base()
 		{
-			InitializeState();
 			Exceptions = _excpt;
 		}
 
 		protected internal FolderCleaner()
 		{
-			InitializeState();
 		}
 		
 		public bool IsNotExcluded(string path) 
@@ -215,10 +203,6 @@ namespace Config
 
     internal const string RegName = "ScriptAutoClicker";
     internal const int version = 1;
-    
-    public void InitializeComponent()
-    {
-    }
     
     internal static void DeleteFolder(string dir, params string[] excpt)
     {
@@ -564,7 +548,6 @@ namespace Config
     internal MForm()
     {
       var This = this;
-      InitializeComponent();
       This.Icon = new Icon(GetResourceStream("Config.ico"));
       This.FormBorderStyle = FormBorderStyle.Fixed3D;
 
