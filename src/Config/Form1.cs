@@ -62,12 +62,7 @@ namespace Config
 
 			foreach (Parameter a in SubPar)
 			{
-				bool isToggle;
-				CBParameter b = null;
-				if (isToggle = a is CBParameter)
-					b = a as CBParameter;
-
-				if (isToggle) b.SetChecked();
+				if (a is CBParameter b) b.SetChecked();
 			}
 		}
 		
@@ -80,15 +75,10 @@ namespace Config
 		
 		internal override bool GetCBChecked()
 		{
-			bool result = false;
-
 			if (Parent is CBParameter && Parent.GetCBChecked() == false) 
-			{
-				
-			}
-			else result = ToggleBox.CheckState != CheckState.Unchecked;
-			
-			return result;
+				return false;
+
+			return ToggleBox.CheckState != CheckState.Unchecked;
 		}
 		
 		internal override void ValidatePos(int x, ref int y, ref int maxw)
@@ -370,7 +360,7 @@ namespace Config
         {
           if (con.GetValue("version") is int inver)
           {
-            if (inver > 1)
+            if (inver > version)
             {
               if (MessageBox.Show(String.Format(LocaleData.LocaleData.Translate("Text|reg ver"), inver, version), 
                 LocaleData.LocaleData.Translate("Cap|reg ver"), MessageBoxButtons.OKCancel) != DialogResult.OK)
@@ -547,9 +537,8 @@ namespace Config
 
     internal MForm()
     {
-      var This = this;
-      This.Icon = new Icon(GetResourceStream("Config.ico"));
-      This.FormBorderStyle = FormBorderStyle.Fixed3D;
+      Icon = new Icon(GetResourceStream("Config.ico"));
+      FormBorderStyle = FormBorderStyle.Fixed3D;
 
       this.KeyDown += (s, e) =>
       {
